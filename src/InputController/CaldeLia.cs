@@ -75,8 +75,8 @@ namespace DalraDex
         {
             JoystickThreadRunning = false;
             if (m_oThread != null)
-                m_oThread.Abort();
-            System.Threading.Thread.Sleep(100);
+                m_oThread.Interrupt();
+            m_oThread?.Join();
             if (joystickControl != null)
             {
                 try
@@ -102,8 +102,8 @@ namespace DalraDex
 
                     joystickControl = new JoystickControlUSB((uint)JoystickID);
                     joystickControl.JoystickInfo += new DeviceEventHandler(GetJoystickInfo);
-                    m_oThread = new Thread(joystickControl.JostickControl);
-                    m_oThread.Start();
+                    m_oThread = new Thread(runJoystickControl);
+                    m_oThread.Start(joystickControl);
                     JoystickThreadRunning = true;
                     return;
                 
@@ -112,10 +112,22 @@ namespace DalraDex
                     joystickControl = new JoystickControlCOM();
                     joystickControl.OpenInputPort(PELCO_Port, 9600);
                     joystickControl.JoystickInfo += new DeviceEventHandler(GetJoystickInfo);
-                    m_oThread = new Thread(joystickControl.JostickControl);
-                    m_oThread.Start();
+                    m_oThread = new Thread(runJoystickControl);
+                    m_oThread.Start(joystickControl);
                     JoystickThreadRunning = true;
                     return;
+            }
+        }
+
+        // The polling thread; StopJoystickThread ends it by interrupting its sleep.
+        void runJoystickControl(object control)
+        {
+            try
+            {
+                ((IJoystickControl)control).JostickControl();
+            }
+            catch (ThreadInterruptedException)
+            {
             }
         }
 

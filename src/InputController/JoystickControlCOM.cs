@@ -228,6 +228,7 @@ using System.IO.Ports;
         {
             m_oDeviceInfo.m_aButtons = new byte[128];
             m_oDeviceInfo.m_axis = new int[6];
+            m_oDeviceInfo.m_axis[0] = m_oDeviceInfo.m_axis[1] = m_oDeviceInfo.m_axis[2] = 127;
         }
     }
 }
