@@ -261,9 +261,10 @@ namespace DalraDex
 
         public void SaveConfiguration(string filename)
         {
-            string filepath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+            string filepath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
             filepath = Path.Combine(filepath + Path.DirectorySeparatorChar + "gdGCS" + Path.DirectorySeparatorChar, filename);
 
+            Directory.CreateDirectory(Path.GetDirectoryName(filepath));
             XmlWriterSettings settings = new XmlWriterSettings();
 
             settings.Indent = true;
@@ -308,7 +309,7 @@ namespace DalraDex
 
         public void RestoreConfiguration(string filename)
         {
-            string filepath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal);
+            string filepath = System.Environment.GetFolderPath(System.Environment.SpecialFolder.UserProfile);
             filepath = Path.Combine(filepath + Path.DirectorySeparatorChar + "gdGCS" + Path.DirectorySeparatorChar, filename);
 
 
