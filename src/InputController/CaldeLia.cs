@@ -148,9 +148,9 @@ namespace DalraDex
 
         }
 
-        private void GetJoystickInfo(object sender, JoystickControlEventArgs e, bool a_iStatus)
+        private void GetJoystickInfo(object sender, JoystickControlEventArgs e, bool a_bStatus)
         {
-            if (a_iStatus == true)  // return button types and axis 
+            if (a_bStatus == true)  // return button types and axis 
             {
                 Joystick.m_iJoystickRoll  = scaleJoystickInput((short)e.m_deviceInfo.m_axis[Joystick.m_iJoystickAxisX], Joystick.m_iJoystickRollReverse);
                 Joystick.m_iJoystickPitch  = scaleJoystickInput((short)e.m_deviceInfo.m_axis[Joystick.m_iJoystickAxisY],Joystick.m_iJoystickPitchReverse);
