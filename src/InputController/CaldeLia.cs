@@ -231,7 +231,7 @@ namespace DalraDex
 
 
 
-                Array.Copy(e.m_deviceInfo.m_aButtons, Joystick.m_iJoystickButtonsStatus, 16);
+                Array.Copy(e.m_deviceInfo.m_aButtons, Joystick.m_iJoystickButtonsStatus, Joystick.m_iJoystickButtonsStatus.Length);
             }
 
             else // connection error

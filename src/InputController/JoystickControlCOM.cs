@@ -82,7 +82,7 @@ using System.IO.Ports;
                 }
 
                 // Finished reding packet - parse it!
-                if (packetStarted && packet_ptr >= 6)  // minus 1 (undex)
+                if (packetStarted && packet_ptr >= PELCO_D_LEN - 1)  // minus 1 (index)
                 {
                     packet[packet_ptr] = c;
                     packet_ptr = 0;
